@@ -16,7 +16,6 @@ namespace UnityEngine.UIElements
 
     public sealed class ChangeEvent<T> : EventBase
     {
-        public T previousValue { get; init; }
         public T newValue { get; init; }
     }
 
@@ -140,9 +139,8 @@ namespace UnityEngine.UIElements
             set
             {
                 if (EqualityComparer<T>.Default.Equals(current, value)) return;
-                var previous = current;
                 current = value;
-                SendEvent(new ChangeEvent<T> { previousValue = previous, newValue = value });
+                SendEvent(new ChangeEvent<T> { newValue = value });
             }
         }
 

@@ -140,7 +140,8 @@ public class MusicSystemTests : SceneTest
         var combat = Source("CombatMusic");
         Assert.Equal(0.6f, combat.volume);
         MusicSystem.EndCombatMusic();
-        Run(2.9f);
+        Hits(false, 1, 2, 3, 4, 5);
+        Run(2.4f);
         Assert.False(combat.isPlaying);
         Assert.Equal(0.6f, level.Music.volume);
     }
