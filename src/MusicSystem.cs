@@ -160,6 +160,9 @@ public sealed class MusicSystem : MonoBehaviour
         // Master must be applied before ApplyVolumes, which multiplies by masterSourceGain.
         ApplyMasterVolume();
         ApplyVolumes();
+        // Effects ignore the listener pause, so the settings overlay's hover and click sounds play
+        // while it is open.
+        if (sfx) sfx.ignoreListenerPause = true;
         PlayMusic(SoundId.EchoesOfTime);
         StartSeaAmbience();
     }

@@ -116,14 +116,14 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame: time and playing sources advance, then each enabled behaviour gets Start once,
-        /// then LateUpdate.
+        /// One frame: time and playing sources advance (while the listener is paused, only those
+        /// that ignore the pause), then each enabled behaviour gets Start once, then LateUpdate.
         /// </summary>
         public static void Frame(float seconds)
         {
             Time.unscaledDeltaTime = seconds;
             Time.time += seconds * Time.timeScale;
-            if (!AudioListener.pause) Live<AudioSource>().ForEach(source => source.Advance(seconds));
+            Live<AudioSource>().Where(source => !AudioListener.pause || source.ignoreListenerPause).ToList().ForEach(source => source.Advance(seconds));
             foreach (var behaviour in Live<MonoBehaviour>().Where(b => !b.started))
             {
                 behaviour.started = true;
