@@ -34,7 +34,7 @@ public sealed class AudioSettingsMenu : MonoBehaviour
         root.pickingMode = PickingMode.Ignore;
         overlay = new VisualElement();
         overlay.StretchToParentSize();
-        overlay.style.backgroundColor = new(0.03f, 0.06f, 0.1f, 0.86f);
+        overlay.style.backgroundColor = new Color(0.03f, 0.06f, 0.1f, 0.86f);
         overlay.style.justifyContent = Justify.Center; overlay.style.alignItems = Align.Center;
         overlay.style.display = DisplayStyle.None;
         var style = Resources.Load<StyleSheet>("MainMenu"); if (style != null) overlay.styleSheets.Add(style);

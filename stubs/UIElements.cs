@@ -243,7 +243,6 @@ namespace UnityEngine.UIElements
     {
         public Color value;
         public StyleColor(Color value) => this.value = value;
-        public StyleColor(float r, float g, float b, float a) => value = new Color(r, g, b, a);
         public static implicit operator StyleColor(Color value) => new(value);
     }
 
