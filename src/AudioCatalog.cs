@@ -33,20 +33,20 @@ public sealed class AudioCatalog : ScriptableObject
             volume = entry.volume;
             if (entry.variants != null && entry.variants.Length > 0)
             {
-                // Index 0 picks the base clip and 1..n pick variants[item-1]. The int upper bound
+                // Index 0 picks the base clip and 1..n pick variants[choice-1]. The int upper bound
                 // is exclusive, so there are n+1 equal choices.
-                var item = UnityEngine.Random.Range(0, entry.variants.Length + 1);
+                var choice = UnityEngine.Random.Range(0, entry.variants.Length + 1);
                 if (id == SoundId.ZombieDeath)
-                    if ((item == 0 ? entry.clip : entry.variants[item - 1]) == lastZombieDeath)
-                        item = (item + UnityEngine.Random.Range(1, entry.variants.Length + 1)) % (entry.variants.Length + 1);
+                    if ((choice == 0 ? entry.clip : entry.variants[choice - 1]) == lastZombieDeath)
+                        choice = (choice + UnityEngine.Random.Range(1, entry.variants.Length + 1)) % (entry.variants.Length + 1);
                 // A null variant falls back to the base clip and its volume.
-                if (item > 0 && entry.variants[item - 1])
+                if (choice > 0 && entry.variants[choice - 1])
                 {
-                    clip = entry.variants[item - 1];
+                    clip = entry.variants[choice - 1];
                     // When variantVolumes is shorter than variants, the uncovered variants keep
                     // the entry volume.
-                    if (entry.variantVolumes != null && item <= entry.variantVolumes.Length)
-                        volume = entry.variantVolumes[item - 1];
+                    if (entry.variantVolumes != null && choice <= entry.variantVolumes.Length)
+                        volume = entry.variantVolumes[choice - 1];
                 }
             }
             if (id == SoundId.ZombieDeath) lastZombieDeath = clip;
