@@ -326,8 +326,7 @@ public sealed class RadioSubtitles : MonoBehaviour
         card.Clear();
         words.Clear();
 
-        var lines = phrase.Text.Split('\n');
-        foreach (var lineText in lines)
+        foreach (var lineText in phrase.Text.Split('\n'))
         {
             var line = new VisualElement { pickingMode = PickingMode.Ignore };
             line.style.flexDirection = FlexDirection.Row;
