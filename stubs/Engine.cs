@@ -123,7 +123,8 @@ namespace UnityEngine
         {
             Time.unscaledDeltaTime = seconds;
             Time.time += seconds * Time.timeScale;
-            Live<AudioSource>().Where(source => !AudioListener.pause || source.ignoreListenerPause).ToList().ForEach(source => source.Advance(seconds));
+            foreach (var source in Live<AudioSource>().Where(s => !AudioListener.pause || s.ignoreListenerPause))
+                source.Advance(seconds);
             foreach (var behaviour in Live<MonoBehaviour>().Where(b => !b.started))
             {
                 behaviour.started = true;
